@@ -289,7 +289,7 @@ namespace EvnoLin.SqlClient
         /// <param name="TbName">表名称</param>
         public void DropTempTable(string TbName)
         {
-            this.ExecuteNonQuery("DELETE [" + TbName + "]");
+            this.ExecuteNonQuery("Drop Table [" + TbName + "]");
         }
     }
 }
