@@ -6,6 +6,7 @@ using Xunit;
 
 namespace EvnoLin.Tests
 {
+    [Collection("SqlServer")]
     public class SqlClientTests
     {
         [Fact]
@@ -39,16 +40,17 @@ namespace EvnoLin.Tests
         [Fact]
         public void Config_ConnectionString_OverrideElseAppConfig()
         {
-            Config._ConectionString = null;
-            Assert.Contains("Initial Catalog=EvnoLin", Config.ConnectionString);
-            Config._ConectionString = "Data Source=override";
+            string before = Config._ConectionString;
             try
             {
+                Config._ConectionString = "";
+                Assert.Contains("Initial Catalog=EvnoLin", Config.ConnectionString);
+                Config._ConectionString = "Data Source=override";
                 Assert.Equal("Data Source=override", Config.ConnectionString);
             }
             finally
             {
-                Config._ConectionString = null;
+                Config._ConectionString = before;
             }
         }
     }
