@@ -85,6 +85,7 @@ namespace SqlServerStub
             int status = 0;
             try
             {
+                if (prms == null && BulkQuery(sql, w)) return;
                 if (Regex.IsMatch(sql, @"^\s*DECLARE\s", Opt))
                 {
                     Script(sql, w, token);
