@@ -14,7 +14,6 @@ namespace SqlServerStub
         public string Name;
         public string Declared;
         public TdsType Type;
-        public bool Identity;
     }
 
     class ResultSet
@@ -219,7 +218,7 @@ namespace SqlServerStub
             for (int i = 0; i < reader.FieldCount; i++)
             {
                 string declared = reader.GetDataTypeName(i) ?? "";
-                Column c = new Column { Name = reader.GetName(i), Declared = declared == "" ? "" : declared };
+                Column c = new Column { Name = reader.GetName(i), Declared = declared };
                 c.Type = MapType(declared, raw, i);
                 if (c.Declared == "") c.Declared = SqlName(c.Type);
                 rs.Columns.Add(c);

@@ -480,7 +480,7 @@ namespace SqlServerStub
             foreach (Column c in rs.Columns)
             {
                 Int(0);
-                UShort(c.Identity ? 0x11 : 0x09);
+                UShort(0x09);
                 Byte(c.Type.Code);
                 switch (c.Type.Code)
                 {
