@@ -69,19 +69,21 @@ namespace SqlServerStub
     {
         private readonly TcpClient client;
         private readonly NetworkStream stream;
-        private readonly SqlEngine engine;
+        private readonly string dbFile;
+        private SqlEngine engine;
 
         public TdsSession(TcpClient client, string dbFile)
         {
             this.client = client;
+            this.dbFile = dbFile;
             stream = client.GetStream();
-            engine = new SqlEngine(dbFile);
         }
 
         public void Run()
         {
             try
             {
+                engine = new SqlEngine(dbFile);
                 byte type, status;
                 byte[] msg;
                 while ((msg = ReadMessage(out type, out status)) != null)
@@ -107,15 +109,14 @@ namespace SqlServerStub
                     Send(w.ToArray());
                 }
             }
-            catch (IOException)
+            catch (Exception ex)
             {
-            }
-            catch (SocketException)
-            {
+                //连接断开或无法处理的消息：结束这个连接
+                if (!(ex is IOException)) Console.WriteLine(ex);
             }
             finally
             {
-                engine.Dispose();
+                if (engine != null) engine.Dispose();
                 client.Close();
             }
         }
