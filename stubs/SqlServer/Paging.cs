@@ -185,8 +185,7 @@ namespace SqlServerStub
                     {
                         for (int i = 0; i < count; i++)
                         {
-                            object v = r.Value(types[i]);
-                            cmd.Parameters.AddWithValue("@p" + i, v is decimal ? Convert.ToDouble(v) : v);
+                            cmd.Parameters.AddWithValue("@p" + i, Bind(r.Value(types[i])));
                         }
                         cmd.ExecuteNonQuery();
                     }

@@ -152,11 +152,18 @@ namespace SqlServerStub
             {
                 if (Regex.IsMatch(sql, Regex.Escape(p.Key) + @"(?![\w@#$])", RegexOptions.IgnoreCase))
                 {
-                    object v = p.Value is decimal ? (object)Convert.ToDouble(p.Value) : p.Value;
-                    cmd.Parameters.AddWithValue(p.Key, v);
+                    cmd.Parameters.AddWithValue(p.Key, Bind(p.Value));
                 }
             }
             return cmd;
+        }
+
+        /// <summary>
+        /// 绑定到 SQLite 的值：decimal 以浮点数绑定，与 NUMERIC 列比较时按数值比较
+        /// </summary>
+        private static object Bind(object v)
+        {
+            return v is decimal ? (object)Convert.ToDouble(v) : v;
         }
 
         /// <summary>
@@ -183,7 +190,7 @@ namespace SqlServerStub
             {
                 using (SQLiteCommand cmd = new SQLiteCommand(insert.ToString() + ")", db))
                 {
-                    for (int i = 0; i < row.Length; i++) cmd.Parameters.AddWithValue("@p" + i, row[i] is decimal ? Convert.ToDouble(row[i]) : row[i]);
+                    for (int i = 0; i < row.Length; i++) cmd.Parameters.AddWithValue("@p" + i, Bind(row[i]));
                     cmd.ExecuteNonQuery();
                 }
             }
