@@ -35,7 +35,7 @@ namespace Example
             {
                 ProductCoding coding = new ProductCoding { ProductId = productId, UserName = context.Request["UserName"], CreateTime = DateTime.Now };
                 object id = bll.InsertByEntity(coding);
-                Log.Instance.WriteLog("保存已用码", "Id=" + id + "，IMEI=" + productId);
+                Log.Instance.WriteLog("保存已用码", "Id=" + id + "，ProductId=" + productId);
             }
             context.Response.ContentType = "application/json";
             context.Response.Write(new JavaScriptSerializer().Serialize(bll.GetAllList<ProductCoding>("Id", "asc")));

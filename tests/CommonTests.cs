@@ -35,6 +35,7 @@ namespace EvnoLin.Tests
             Assert.Equal(0, DataConverter.ToInt((object)"12a"));
             Assert.Equal(7, DataConverter.ToInt((object)DBNull.Value, 7));
             Assert.Equal(1, DataConverter.ToInt(true));
+            Assert.Equal(0, DataConverter.ToInt(false, 9));
             CultureInfo old = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
             try
@@ -74,6 +75,8 @@ namespace EvnoLin.Tests
         {
             Assert.Equal("abc", Function.CutString("abc", 3));
             Assert.Equal("abc...", Function.CutString("abcdef", 3));
+            Assert.Equal("中华人...", Function.CutString("中华人民共和国", 6));
+            Assert.Equal("中文", Function.CutString("中文", 5));
             Assert.Equal("ebef11822aaf0ae4e960c880640587d2", Function.GetMD5("中文abc"));
             Assert.Equal(36, Function.getGUID().Length);
             for (int i = 0; i < 50; i++)

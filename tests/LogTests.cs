@@ -62,7 +62,7 @@ namespace EvnoLin.Tests
                 DateTime now = DateTime.Now;
                 string log = File.ReadAllText(Path.Combine(app, "SystemLog\\EvnoLin_" + now.Year + "-" + now.Month + "-" + now.Day + ".log"));
                 Assert.Contains("保存已用码-----", log);
-                Assert.Contains("Id=1，IMEI=860009", log);
+                Assert.Contains("Id=1，ProductId=860009", log);
             }
             finally
             {

@@ -326,7 +326,7 @@ namespace EvnoLin.Common
         public static Int32 ToInt(bool input,Int32 defaultValue)
         {
             Int32 i;
-            if (Int32.TryParse(input.ToString(), out i))
+            if (Int32.TryParse(ToInt(input).ToString(), out i))
                 return i;
 
             return defaultValue;

@@ -25,7 +25,7 @@ namespace EvnoLin.Common
         /// <returns>截取后的字符串</returns>
         public static string CutString(string str, int maxlen)
         {
-            Int32 size = Encoding.Default.GetByteCount(str);
+            Int32 size = Encoding.GetEncoding("gb2312").GetByteCount(str);
             string newStr = string.Empty;
             if (size <= maxlen)
             {
@@ -39,7 +39,7 @@ namespace EvnoLin.Common
                 int i = 0;
                 while (sLen < maxlen)
                 {
-                    if (Encoding.Default.GetByteCount(chrStr[i].ToString()) == 2)
+                    if (Encoding.GetEncoding("gb2312").GetByteCount(chrStr[i].ToString()) == 2)
                     {
                         newStr += chrStr[i];
                         sLen += 2;
