@@ -299,14 +299,10 @@ namespace SqlServerStub
             TdsType t = new TdsType { Code = Byte() };
             switch (t.Code)
             {
-                case 0x30: t.Length = 1; t.Fixed = true; break;
-                case 0x32: t.Length = 1; t.Fixed = true; break;
+                case 0x30: case 0x32: t.Length = 1; t.Fixed = true; break;
                 case 0x34: t.Length = 2; t.Fixed = true; break;
-                case 0x38: t.Length = 4; t.Fixed = true; break;
-                case 0x7F: t.Length = 8; t.Fixed = true; break;
-                case 0x3B: t.Length = 4; t.Fixed = true; break;
-                case 0x3E: t.Length = 8; t.Fixed = true; break;
-                case 0x3D: t.Length = 8; t.Fixed = true; break;
+                case 0x38: case 0x3B: t.Length = 4; t.Fixed = true; break;
+                case 0x7F: case 0x3E: case 0x3D: t.Length = 8; t.Fixed = true; break;
                 case 0x28: break;
                 case 0x29: case 0x2A: case 0x2B: t.Scale = Byte(); break;
                 case 0x6A: case 0x6C: t.Length = Byte(); t.Precision = Byte(); t.Scale = Byte(); break;
