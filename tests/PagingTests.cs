@@ -108,9 +108,11 @@ namespace EvnoLin.Tests
             dt.Columns.Add("Qty", typeof(int));
             dt.Columns.Add("Price", typeof(decimal));
             dt.Columns.Add("Made", typeof(DateTime));
-            dt.Rows.Add("螺丝", 3, 1.25m, new DateTime(2024, 2, 3, 4, 5, 6));
-            dt.Rows.Add("螺母", 10, 20.5m, new DateTime(2024, 3, 4));
-            dt.Rows.Add(null, DBNull.Value, DBNull.Value, DBNull.Value);
+            dt.Columns.Add("Rate", typeof(float));
+            dt.Columns.Add("Big", typeof(long));
+            dt.Rows.Add("螺丝", 3, 1.25m, new DateTime(2024, 2, 3, 4, 5, 6), 0.5f, 5000000000L);
+            dt.Rows.Add("螺母", 10, 20.5m, new DateTime(2024, 3, 4), 1.25f, 1L);
+            dt.Rows.Add(null, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value);
             SQLHelper helper = new SQLHelper();
             string table = new BaseBLL().DataTableToTmpTable(dt, helper);
             Assert.StartsWith("##", table);
@@ -120,6 +122,8 @@ namespace EvnoLin.Tests
             for (int r = 0; r < 3; r++)
                 for (int c = 0; c < 4; c++)
                     Assert.Equal(dt.Rows[r][c], back.Rows[r][c]);
+            Assert.Equal(new object[] { 0.5m, 1.25m, DBNull.Value }, back.Rows.Cast<DataRow>().Select(r => r["Rate"]).ToArray());
+            Assert.Equal(new object[] { 5000000000L, 1L, DBNull.Value }, back.Rows.Cast<DataRow>().Select(r => r["Big"]).ToArray());
         }
     }
 }

@@ -132,6 +132,10 @@ namespace EvnoLin.Tests
             ProductCoding byField = Coding("860003", "赵六", true);
             bll.UpdateByEntity(byField, false, "ProductId", "860003", new SQLHelper());
             Assert.Equal("赵六", bll.GetEntityById<ProductCoding>("3").UserName);
+            ProductCoding second = bll.GetEntityById<ProductCoding>("2");
+            second.UserName = "孙七";
+            bll.UpdateByEntity(second, false, "Id", "2", new SQLHelper());
+            Assert.Equal(new[] { "王五", "孙七", "赵六" }, bll.GetAllList<ProductCoding>("Id", "asc").ConvertAll(p => p.UserName).ToArray());
 
             bll.DeleteByEntity(first);
             Assert.Equal(0, bll.GetEntityById<ProductCoding>("1").Id);
@@ -161,6 +165,9 @@ namespace EvnoLin.Tests
             bll.UpdateByEntity(master, true);
             Assert.Equal("箱2", bll.GetEntityById<TestMaster>(id.ToString()).Name);
             Assert.Equal(new[] { "丙" }, bll.GetListByField<TestDetail>("MasterId", id.ToString()).ConvertAll(d => d.Text).ToArray());
+            master.Details = new List<TestDetail>();
+            bll.UpdateByEntity(master, true);
+            Assert.Empty(bll.GetListByField<TestDetail>("MasterId", id.ToString()));
         }
 
         [Fact]
@@ -188,6 +195,10 @@ namespace EvnoLin.Tests
             Assert.Null(back[1].UserName);
             Assert.True(back[0].IsPrint);
             Assert.Equal(Made, back[0].CreateTime);
+            DataTable wide = new DataTable();
+            wide.Columns.Add("Id", typeof(long));
+            wide.Rows.Add(7L);
+            Assert.Equal(7, bll.GetListByDataTable<ProductCoding>(wide)[0].Id);
         }
     }
 }

@@ -434,8 +434,8 @@ namespace EvnoLin.SqlClient
                     if (!Type.Contains("List`1"))
                     {
                         string PropertyName = info.Name;
-                        //过滤自增列
-                        if (InsertID.ToLower() != PropertyName.ToLower())
+                        //过滤自增列（更新条件字段除外）
+                        if (InsertID.ToLower() != PropertyName.ToLower() || IdField.ToLower() == PropertyName.ToLower())
                         {
                             //过滤其他不对应数据库的字段
                             if (IsDBField(info))
@@ -633,6 +633,10 @@ namespace EvnoLin.SqlClient
                 }
                 #endregion
             }//END FOREACH
+            if (i == 0)  //子表为空时，同样删除同主表关联的旧记录
+            {
+                DeleteById(obj.GetType().GetGenericArguments()[0].Name, IdField, IdValue, SqlHelper);
+            }
         }
 
 
@@ -1050,7 +1054,9 @@ namespace EvnoLin.SqlClient
                             PropertyInfo Prop = iTS.GetType().GetProperty(Pro);
                             if (Prop != null && dr[Pro] != DBNull.Value)
                             {
-                                Prop.SetValue(iTS, dr[Pro], null);
+                                //列类型与属性类型不同时（如 bigint 列对 int 属性）先转换为属性类型
+                                Type PropType = Nullable.GetUnderlyingType(Prop.PropertyType) ?? Prop.PropertyType;
+                                Prop.SetValue(iTS, PropType.IsEnum ? dr[Pro] : Convert.ChangeType(dr[Pro], PropType), null);
                             }
                         }
                     }
@@ -1084,12 +1090,14 @@ namespace EvnoLin.SqlClient
                         case "System.String": 		//要加方括弧，否则关键词(如dateif等)会出错
                             sqlstr.AppendLine("[" + dt.Columns[i].ColumnName + "] varchar(1000) null");
                             break;
-                        case "System.Single":
                         case "System.Int16":
                         case "System.Int32":
-                        case "System.Int64":
                             sqlstr.AppendLine("[" + dt.Columns[i].ColumnName + "] int null");
                             break;
+                        case "System.Int64":
+                            sqlstr.AppendLine("[" + dt.Columns[i].ColumnName + "] bigint null");
+                            break;
+                        case "System.Single":
                         case "System.Decimal":
                         case "System.Double":
                             sqlstr.AppendLine("[" + dt.Columns[i].ColumnName + "] Decimal(30," + GetDecimalPalces(dt, dt.Columns[i].ColumnName) + ") null");
