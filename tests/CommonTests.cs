@@ -49,6 +49,7 @@ namespace EvnoLin.Tests
             }
             Assert.Equal("10.20.*.*", DataConverter.FormatIPString("10.20.30.40"));
             Assert.Equal("", DataConverter.FormatIPString(null));
+            Assert.Equal("*.*.*.*", DataConverter.FormatIPString("::1"));
         }
 
         [Fact]
@@ -66,7 +67,8 @@ namespace EvnoLin.Tests
             Directory.CreateDirectory(Path.Combine(dir, "sub"));
             File.WriteAllText(Path.Combine(dir, "sub", "b.log"), "");
             File.WriteAllText(Path.Combine(dir, "sub", "c.txt"), "");
-            Assert.Equal(3, FileHelper.GetFileListUnderDirectory(dir).Count);
+            File.WriteAllText(Path.Combine(dir, "sub", "README"), "");
+            Assert.Equal(4, FileHelper.GetFileListUnderDirectory(dir).Count);
             Assert.Equal(new[] { "a.txt", "c.txt" }, FileHelper.GetFileListUnderDirectory(dir, ".txt").ConvertAll(f => f.Name).ToArray());
         }
 
@@ -133,6 +135,11 @@ namespace EvnoLin.Tests
                     Assert.Equal(Color.White.ToArgb(), img.GetPixel(50, 10).ToArgb());
                     Assert.True(img.GetPixel(50, 50).R > 200 && img.GetPixel(50, 50).G < 50);
                     Assert.Equal(Color.White.ToArgb(), img.GetPixel(50, 90).ToArgb());
+                }
+                using (Bitmap img = (Bitmap)ImageDeal.NewImage(src, 100, 20))
+                {
+                    Assert.Equal(Color.White.ToArgb(), img.GetPixel(10, 10).ToArgb());
+                    Assert.True(img.GetPixel(50, 10).R > 200 && img.GetPixel(50, 10).G < 50);
                 }
             }
         }

@@ -82,6 +82,9 @@ namespace EvnoLin.Tests
             Assert.Equal(Enumerable.Range(1, 10), PageHelper.Mini_GetPageList<PageItem>("PageItem", "Id", "*", "Id", "asc", "", 10, 0, ref total, "").Select(p => p.Id));
             Assert.Equal(Enumerable.Range(11, 10), Ids(PageHelper.Mini_GetPageListDB("PageItem", "Id", "*", "Id", "asc", "", 10, 1, ref total, "", null)));
             Assert.Equal(25, total);
+            DataTable groups = PageHelper.GetPageList("PageItem", "Score", "Score, COUNT(*) AS N", "Score", "asc", "", 3, 2, ref total, "Score");
+            Assert.Equal(10, total);
+            Assert.Equal(new[] { 3, 4, 5 }, groups.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["Score"])).ToArray());
         }
 
         [Fact]

@@ -144,6 +144,8 @@ namespace EvnoLin.Common
             if (GroupBy != "")
             {
                 GroupByStr = " GROUP BY " + GroupBy;
+                //分组时共多少记录为分组数
+                TotalRecords = DataConverter.ToInt(sqlHelper.ExecuteScalar("SELECT COUNT(*) FROM (SELECT 1 AS C FROM " + TableName + " WHERE 1=1 " + Filter + GroupByStr + ") T"));
             }
             if (OrderFiled == "")
             {
@@ -222,6 +224,8 @@ namespace EvnoLin.Common
             if (GroupBy != "")
             {
                 GroupByStr = " GROUP BY " + GroupBy;
+                //分组时共多少记录为分组数
+                TotalRecords = DataConverter.ToInt(sqlhelper.ExecuteScalar("SELECT COUNT(*) FROM (SELECT 1 AS C FROM " + TableName + " WHERE 1=1 " + Filter + GroupByStr + ") T"));
             }
             if (OrderFiled == "")
             {

@@ -31,7 +31,7 @@ namespace EvnoLin.Common
         {
             bool _exist = false;
             RegistryKey loca1 = Registry.LocalMachine;
-            RegistryKey aim = loca1.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run",true);
+            RegistryKey aim = loca1.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run");
             foreach (string s in aim.GetValueNames())
             {
                 if (s.ToUpper() == keyName.ToUpper())

@@ -358,6 +358,10 @@ namespace EvnoLin.Common
             if (IP != "" && IP != null)
             {
                 string[] arr = IP.Split('.');
+                if (arr.Length != 4)  //不是四段的IPv4地址（如IPv6）时全部屏蔽
+                {
+                    return "*.*.*.*";
+                }
                 return FormatIPString(arr, "{0}.{1}.*.*");
             }
             else

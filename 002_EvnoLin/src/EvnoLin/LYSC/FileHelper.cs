@@ -125,7 +125,7 @@ namespace EvnoLin.Common
                     FileInfo[] fileInfos = _dir.GetFiles();
                     foreach (FileInfo fileInfo in fileInfos)
                     {
-                        if (strExtension.Contains(fileInfo.Extension.ToLower()))
+                        if (fileInfo.Extension != "" && strExtension.Contains(fileInfo.Extension.ToLower()))
                         {
                             list.Add(fileInfo);
                         }

@@ -20,7 +20,7 @@ namespace EvnoLin.Common
             int y = 0;
             double ratio;
 
-            if (image.Width > image.Height)
+            if ((double)width / (double)image.Width < (double)height / (double)image.Height)
             {
                 ratio = (double)width / (double)image.Width;
             }
