@@ -139,13 +139,16 @@ namespace EvnoLin.Common
             }
             StringBuilder sbSql = new StringBuilder();
             sbSql.Length = 0;
-            TotalRecords = DataConverter.ToInt(sqlHelper.ExecuteScalar("SELECT COUNT(" + IdField + ") FROM " + TableName + " WHERE 1=1 " + Filter));
             string GroupByStr = "";
             if (GroupBy != "")
             {
                 GroupByStr = " GROUP BY " + GroupBy;
                 //分组时共多少记录为分组数
                 TotalRecords = DataConverter.ToInt(sqlHelper.ExecuteScalar("SELECT COUNT(*) FROM (SELECT 1 AS C FROM " + TableName + " WHERE 1=1 " + Filter + GroupByStr + ") T"));
+            }
+            else
+            {
+                TotalRecords = DataConverter.ToInt(sqlHelper.ExecuteScalar("SELECT COUNT(" + IdField + ") FROM " + TableName + " WHERE 1=1 " + Filter));
             }
             if (OrderFiled == "")
             {
@@ -219,13 +222,16 @@ namespace EvnoLin.Common
             string tempTable = sqlhelper.GetTempTable();
             StringBuilder sbSql = new StringBuilder();
             sbSql.Length = 0;
-            TotalRecords = DataConverter.ToInt(sqlhelper.ExecuteScalar("SELECT COUNT(" + IdField + ") FROM " + TableName + " WHERE 1=1 " + Filter));
             string GroupByStr = "";
             if (GroupBy != "")
             {
                 GroupByStr = " GROUP BY " + GroupBy;
                 //分组时共多少记录为分组数
                 TotalRecords = DataConverter.ToInt(sqlhelper.ExecuteScalar("SELECT COUNT(*) FROM (SELECT 1 AS C FROM " + TableName + " WHERE 1=1 " + Filter + GroupByStr + ") T"));
+            }
+            else
+            {
+                TotalRecords = DataConverter.ToInt(sqlhelper.ExecuteScalar("SELECT COUNT(" + IdField + ") FROM " + TableName + " WHERE 1=1 " + Filter));
             }
             if (OrderFiled == "")
             {
