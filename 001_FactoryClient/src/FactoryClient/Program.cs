@@ -21,11 +21,11 @@ namespace FactoryClient
                 Application.Exit();//退出程序
                 return; //不再继续执行
             }
-            if (System.IO.File.Exists(Application.StartupPath + @"\" + @"AutoUpdate.exe".Replace(".", "1.")))
+            if (System.IO.File.Exists(Application.StartupPath + @"\AutoUpdate1.exe"))
             {
                 System.IO.File.Delete(Application.StartupPath + @"\AutoUpdate.exe");
-                System.IO.File.Move(Application.StartupPath + @"\" + @"AutoUpdate.exe".Replace(".", "1."), Application.StartupPath + @"\AutoUpdate.exe");
-                System.IO.File.Delete(Application.StartupPath + @"\" + @"AutoUpdate.exe".Replace(".", "1."));
+                System.IO.File.Move(Application.StartupPath + @"\AutoUpdate1.exe", Application.StartupPath + @"\AutoUpdate.exe");
+                System.IO.File.Delete(Application.StartupPath + @"\AutoUpdate1.exe");
             }
 
             if (!System.Deployment.Application.ApplicationDeployment.IsNetworkDeployed && args.Length == 0)

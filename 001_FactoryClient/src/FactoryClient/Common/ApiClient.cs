@@ -25,8 +25,7 @@ namespace FactoryClient
                 req.Token = LoginUser.Token;
             }
             //创建Http Request
-            HttpWebRequest httpReq = null;
-            httpReq = WebRequest.Create(httpUrl) as HttpWebRequest;
+            HttpWebRequest httpReq = WebRequest.Create(httpUrl) as HttpWebRequest;
             httpReq.Method = "POST";
             httpReq.KeepAlive = true;
             httpReq.Timeout = 60000;
