@@ -30,8 +30,8 @@ namespace EvnoLin.Common
         public static bool IsExistKey(string keyName)
         {
             bool _exist = false;
-            RegistryKey loca1 = Registry.LocalMachine;
-            RegistryKey aim = loca1.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run");
+            RegistryKey local = Registry.LocalMachine;
+            RegistryKey aim = local.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run");
             foreach (string s in aim.GetValueNames())
             {
                 if (s.ToUpper() == keyName.ToUpper())

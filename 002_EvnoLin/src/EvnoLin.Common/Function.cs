@@ -112,8 +112,8 @@ namespace EvnoLin.Common
         /// </summary>
         public static string HtmlToText(string str)
         {
-            string sqlstart = "(<[a-z]+[^>]*>)|(</[a-z\\d]+>)";
-            return Regex.Replace(str, sqlstart, "", RegexOptions.IgnoreCase);
+            string pattern = "(<[a-z]+[^>]*>)|(</[a-z\\d]+>)";
+            return Regex.Replace(str, pattern, "", RegexOptions.IgnoreCase);
 
         }
 
@@ -169,13 +169,11 @@ namespace EvnoLin.Common
             Font font = new Font("Verdana", 12, FontStyle.Bold, GraphicsUnit.Pixel);
             Brush br = new SolidBrush(Color.Black);
 
-            StringFormat format;
-            StringFormat format2 = new StringFormat();
-            format2.Alignment = StringAlignment.Center;
-            format2.FormatFlags = StringFormatFlags.LineLimit;
-            format2.LineAlignment = StringAlignment.Near;
-            format2.Trimming = StringTrimming.None;
-            format = format2;
+            StringFormat format = new StringFormat();
+            format.Alignment = StringAlignment.Center;
+            format.FormatFlags = StringFormatFlags.LineLimit;
+            format.LineAlignment = StringAlignment.Near;
+            format.Trimming = StringTrimming.None;
 
             g.DrawString(VID, font, br, RectangleF.FromLTRB(0f, 2f, 60f, 20f), format);
 

@@ -20,13 +20,13 @@ namespace EvnoLin.Common
             int y = 0;
             double ratio;
 
-            if ((double)width / (double)image.Width < (double)height / (double)image.Height)
+            if ((double)width / image.Width < (double)height / image.Height)
             {
-                ratio = (double)width / (double)image.Width;
+                ratio = (double)width / image.Width;
             }
             else
             {
-                ratio = (double)height / (double)image.Height;
+                ratio = (double)height / image.Height;
             }
 
             widths = (int)(image.Width * ratio);
@@ -176,18 +176,18 @@ namespace EvnoLin.Common
             EncoderParameter quality = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, aqualitys);
             encoderParams.Param[0] = quality;
             ImageCodecInfo[] arrayIci = ImageCodecInfo.GetImageEncoders();
-            ImageCodecInfo jpegIcIinfo = null;
+            ImageCodecInfo jpegCodecInfo = null;
             for (int i = 0; i < arrayIci.Length; i++)
             {
                 if (arrayIci[i].FormatDescription.Equals("JPEG"))
                 {
-                    jpegIcIinfo = arrayIci[i];
+                    jpegCodecInfo = arrayIci[i];
                     break;
                 }
             }
-            if (jpegIcIinfo != null)
+            if (jpegCodecInfo != null)
             {
-                toBmp.Save(toFilePath, jpegIcIinfo, encoderParams);
+                toBmp.Save(toFilePath, jpegCodecInfo, encoderParams);
             }
 
             toBmp.Dispose();

@@ -63,18 +63,13 @@ namespace EvnoLin.Common
         {
             get
             {
-                try
+                lock (padlock)
                 {
-                    System.Threading.Monitor.Enter(padlock);
                     if (uniInstance == null)
                     {
                         uniInstance = new Log();
                     }
                     return uniInstance;
-                }
-                finally
-                {
-                    System.Threading.Monitor.Exit(padlock);
                 }
 
             }
