@@ -4,7 +4,6 @@ using System.Data;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
-using EvnoLin.SqlClient;
 
 namespace EvnoLin.SqlClient
 {
@@ -841,7 +840,7 @@ namespace EvnoLin.SqlClient
             {
                 return Result[0];
             }
-            return (T)default(T);
+            return default(T);
         }
 
 
@@ -1007,7 +1006,7 @@ namespace EvnoLin.SqlClient
             {
                 return Result[0];
             }
-            return (T)default(T);
+            return default(T);
         }
 
 
@@ -1149,13 +1148,13 @@ namespace EvnoLin.SqlClient
             {
                 if (dataRow[ColName].ToString().Trim().Length > 0 && dataRow[ColName].ToString().Contains("."))
                 {
-                    string[] betDetailLen = dataRow[ColName].ToString().Trim().Split('.');
+                    string[] decimalParts = dataRow[ColName].ToString().Trim().Split('.');
 
-                    if (betDetailLen.Length == 2)
+                    if (decimalParts.Length == 2)
                     {
-                        if (DataLen < betDetailLen[1].Length)
+                        if (DataLen < decimalParts[1].Length)
                         {
-                            DataLen = betDetailLen[1].Length;
+                            DataLen = decimalParts[1].Length;
                         }
                     }
                 }

@@ -24,8 +24,8 @@ namespace EvnoLin.SqlClient
         /// <param name="value">参数值</param>
         public void Add(string parameterName, object value)
         {
-            SqlParameter oledbParam = new SqlParameter(parameterName, value);
-            List.Add(oledbParam);
+            SqlParameter sqlParam = new SqlParameter(parameterName, value);
+            List.Add(sqlParam);
         }
         /// <summary>
         /// 添加参数
@@ -35,9 +35,9 @@ namespace EvnoLin.SqlClient
         /// <param name="sqlDbType">参数类型</param>
         public void Add(string parameterName, object value, SqlDbType sqlDbType)
         {
-            SqlParameter oledbParam = new SqlParameter(parameterName, sqlDbType);
-            oledbParam.Value = value;
-            List.Add(oledbParam);
+            SqlParameter sqlParam = new SqlParameter(parameterName, sqlDbType);
+            sqlParam.Value = value;
+            List.Add(sqlParam);
         }
 
         /// <summary>
@@ -49,9 +49,9 @@ namespace EvnoLin.SqlClient
         /// <param name="size">参数大小</param>
         public void Add(string parameterName, object value, SqlDbType sqlDbType, int size)
         {
-            SqlParameter oledbParam = new SqlParameter(parameterName, sqlDbType, size);
-            oledbParam.Value = value;
-            List.Add(oledbParam);
+            SqlParameter sqlParam = new SqlParameter(parameterName, sqlDbType, size);
+            sqlParam.Value = value;
+            List.Add(sqlParam);
         }
 
         /// <summary>

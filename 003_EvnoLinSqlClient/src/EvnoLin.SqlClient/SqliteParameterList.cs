@@ -24,8 +24,8 @@ namespace EvnoLin.SqlClient
         /// <param name="value">参数值</param>
         public void Add(string parameterName, object value)
         {
-            SQLiteParameter oledbParam = new SQLiteParameter(parameterName, value);
-            List.Add(oledbParam);
+            SQLiteParameter sqliteParam = new SQLiteParameter(parameterName, value);
+            List.Add(sqliteParam);
         }
         /// <summary>
         /// 添加参数
@@ -35,9 +35,9 @@ namespace EvnoLin.SqlClient
         /// <param name="sqlDbType">参数类型</param>
         public void Add(string parameterName, object value, DbType sqlDbType)
         {
-            SQLiteParameter oledbParam = new SQLiteParameter(parameterName, sqlDbType);
-            oledbParam.Value = value;
-            List.Add(oledbParam);
+            SQLiteParameter sqliteParam = new SQLiteParameter(parameterName, sqlDbType);
+            sqliteParam.Value = value;
+            List.Add(sqliteParam);
         }
 
         /// <summary>
@@ -49,9 +49,9 @@ namespace EvnoLin.SqlClient
         /// <param name="size">参数大小</param>
         public void Add(string parameterName, object value, DbType sqlDbType, int size)
         {
-            SQLiteParameter oledbParam = new SQLiteParameter(parameterName, sqlDbType, size);
-            oledbParam.Value = value;
-            List.Add(oledbParam);
+            SQLiteParameter sqliteParam = new SQLiteParameter(parameterName, sqlDbType, size);
+            sqliteParam.Value = value;
+            List.Add(sqliteParam);
         }
 
         /// <summary>
