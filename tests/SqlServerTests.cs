@@ -81,6 +81,10 @@ namespace EvnoLin.Tests
             Assert.True(helper.CheckHasData("Goods", "Name", "螺丝"));
             Assert.False(helper.CheckHasData("Goods", "Name", "螺母"));
             Assert.Throws<SqlException>(() => helper.ExecuteNonQuery("SELECT * FROM [NoSuchTable]"));
+            Assert.Throws<SqlException>(() => helper.CheckHasData("NoSuchTable", "Name", "螺丝"));
+            SQLHelper down = new SQLHelper("Data Source=127.0.0.1,1;User ID=sa;Password=sa;Connect Timeout=1");
+            Assert.Throws<SqlException>(() => down.CheckTable("Goods"));
+            Assert.Throws<SqlException>(() => down.CheckColumn("Price", "Goods"));
 
             helper.BeginTransaction();
             helper.ExecuteNonQuery("INSERT INTO [Goods] ([Name]) VALUES ('提交')");

@@ -362,7 +362,7 @@ namespace SqlServerStub
             sql = Regex.Replace(sql, @"(?<![\w'])N'", "'");
             sql = Regex.Replace(sql, @"^\s*DELETE\s+(?!FROM\b)", "DELETE FROM ", Opt);
             sql = Regex.Replace(sql, @"(?<![\[\w#.])##(\w+)", "[##$1]");
-            sql = Regex.Replace(sql, @"@@IDENTITY", "last_insert_rowid()", Opt);
+            sql = Regex.Replace(sql, @"SCOPE_IDENTITY\(\)", "last_insert_rowid()", Opt);
             sql = Regex.Replace(sql, @"\b(big)?int\s+IDENTITY\s*\(\s*\d+\s*,\s*\d+\s*\)(\s+NOT\s+NULL)?(\s+PRIMARY\s+KEY)?(\s+(NON)?CLUSTERED)?", "INTEGER PRIMARY KEY AUTOINCREMENT", Opt);
             sql = Regex.Replace(sql, @"\(\s*max\s*\)", "", Opt);
             Match top = Regex.Match(sql, @"^(\s*SELECT\s+)TOP\s+\(?\s*(\d+)\s*\)?\s+(.*?)\s*$", Opt);

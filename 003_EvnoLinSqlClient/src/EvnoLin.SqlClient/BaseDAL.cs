@@ -112,7 +112,7 @@ namespace EvnoLin.SqlClient
                 object ID = null;
                 if (InsertID != "")
                 {
-                    SqlString.AppendLine(";SELECT @@IDENTITY");
+                    SqlString.AppendLine(";SELECT SCOPE_IDENTITY()");
                     ID = SqlHelper.ExecuteScalar(SqlString.ToString(), sqlparams);
                 }
                 else
@@ -250,7 +250,7 @@ namespace EvnoLin.SqlClient
                 object ID = null;
                 if (InsertID != "")
                 {
-                    SqlString.AppendLine(";SELECT @@IDENTITY");
+                    SqlString.AppendLine(";SELECT SCOPE_IDENTITY()");
                     ID = SqlHelper.ExecuteScalar(SqlString.ToString(), sqlparams);
                 }
                 else
@@ -611,7 +611,7 @@ namespace EvnoLin.SqlClient
                 object ID = null;
                 if (InsertID != "")
                 {
-                    SqlString.AppendLine(";SELECT @@IDENTITY");
+                    SqlString.AppendLine(";SELECT SCOPE_IDENTITY()");
                     ID = SqlHelper.ExecuteScalar(SqlString.ToString(), sqlparams);
                 }
                 else

@@ -378,20 +378,13 @@ namespace EvnoLin.SqlClient
         /// <returns>是否存在</returns>
         public bool CheckColumn(string colName, string tabName)
         {
-            try
-            {
-                string sql = "SELECT COUNT(B.[id]) FROM [sysobjects] A INNER JOIN [syscolumns] B ON A.[id]  = B.[id] \r\n";
-                sql += "WHERE A.name = @tabName AND B.name = @colName";
-                SqlParameterList list = new SqlParameterList();
-                list.Add("@tabName", tabName);
-                list.Add("@colName", colName);
-                int n = Convert.ToInt32(this.ExecuteScalar(sql, list));
-                return (n > 0);
-            }
-            catch
-            {
-                return false;
-            }
+            string sql = "SELECT COUNT(B.[id]) FROM [sysobjects] A INNER JOIN [syscolumns] B ON A.[id]  = B.[id] \r\n";
+            sql += "WHERE A.name = @tabName AND B.name = @colName";
+            SqlParameterList list = new SqlParameterList();
+            list.Add("@tabName", tabName);
+            list.Add("@colName", colName);
+            int n = Convert.ToInt32(this.ExecuteScalar(sql, list));
+            return (n > 0);
         }
 
         /// <summary>
@@ -403,19 +396,12 @@ namespace EvnoLin.SqlClient
         /// <returns>返回是否存在</returns>
         public bool CheckHasData(string TabName, string ColName, string Data)
         {
-            try
-            {
-                string sql = "SELECT COUNT(*) FROM [" + TabName.Replace("]", "]]") + "] ";
-                sql += "WHERE [" + ColName.Replace("]", "]]") + "] = @Data";
-                SqlParameterList list = new SqlParameterList();
-                list.Add("@Data", Data ?? string.Empty);
-                int n = Convert.ToInt32(this.ExecuteScalar(sql, list));
-                return (n > 0);
-            }
-            catch
-            {
-                return false;
-            }
+            string sql = "SELECT COUNT(*) FROM [" + TabName.Replace("]", "]]") + "] ";
+            sql += "WHERE [" + ColName.Replace("]", "]]") + "] = @Data";
+            SqlParameterList list = new SqlParameterList();
+            list.Add("@Data", Data ?? string.Empty);
+            int n = Convert.ToInt32(this.ExecuteScalar(sql, list));
+            return (n > 0);
         }
         /// <summary>
         /// 检查表是否存在
@@ -424,21 +410,14 @@ namespace EvnoLin.SqlClient
         /// <returns>是否存在</returns>
         public bool CheckTable(string TbName)
         {
-            try
+            SqlParameterList list = new SqlParameterList();
+            list.Add("@TbName", TbName ?? string.Empty);
+            DataTable dt = this.ExecuteDataTable("select name from sysobjects where name=@TbName and type='u'", list);
+            if (dt.Rows.Count == 1)
             {
-                SqlParameterList list = new SqlParameterList();
-                list.Add("@TbName", TbName ?? string.Empty);
-                DataTable dt = this.ExecuteDataTable("select name from sysobjects where name=@TbName and type='u'", list);
-                if (dt.Rows.Count == 1)
-                {
-                    return true;
-                }
-                else
-                {
-                    return false;
-                }
+                return true;
             }
-            catch
+            else
             {
                 return false;
             }
