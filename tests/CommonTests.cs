@@ -79,6 +79,7 @@ namespace EvnoLin.Tests
             Assert.Equal("abc...", Function.CutString("abcdef", 3));
             Assert.Equal("中华人...", Function.CutString("中华人民共和国", 6));
             Assert.Equal("中文", Function.CutString("中文", 5));
+            Assert.Equal("a...", Function.CutString("a中文", 2));
             Assert.Equal("ebef11822aaf0ae4e960c880640587d2", Function.GetMD5("中文abc"));
             Assert.Equal(36, Function.getGUID().Length);
             for (int i = 0; i < 50; i++)

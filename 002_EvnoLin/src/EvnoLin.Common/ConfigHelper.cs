@@ -31,13 +31,15 @@ namespace EvnoLin.Common
         {
             bool _exist = false;
             RegistryKey local = Registry.LocalMachine;
-            RegistryKey aim = local.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run");
-            foreach (string s in aim.GetValueNames())
+            using (RegistryKey aim = local.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run"))
             {
-                if (s.ToUpper() == keyName.ToUpper())
+                foreach (string s in aim.GetValueNames())
                 {
-                    _exist = true;
-                    return _exist;
+                    if (s.ToUpper() == keyName.ToUpper())
+                    {
+                        _exist = true;
+                        return _exist;
+                    }
                 }
             }
             return _exist;
@@ -50,16 +52,18 @@ namespace EvnoLin.Common
         public static string ReadKey(string keyName)
         {
             RegistryKey local = Microsoft.Win32.Registry.LocalMachine;
-            RegistryKey run = local.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run");
-            try
+            using (RegistryKey run = local.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run"))
             {
-                string s = (string) run.GetValue(keyName, "0");
-                local.Close();
-                return s.ToString();
-            }
-            catch
-            {
-                return "0";
+                try
+                {
+                    string s = (string) run.GetValue(keyName, "0");
+                    local.Close();
+                    return s.ToString();
+                }
+                catch
+                {
+                    return "0";
+                }
             }
         }
 
@@ -69,16 +73,18 @@ namespace EvnoLin.Common
         public static bool WriteKey(string keyName, string keyValue)
         {
             RegistryKey local = Microsoft.Win32.Registry.LocalMachine;
-            RegistryKey run = local.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run");
-            try
+            using (RegistryKey run = local.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run"))
             {
-                run.SetValue(keyName, keyValue);
-                local.Close();
-                return true;
-            }
-            catch
-            {
-                return false;
+                try
+                {
+                    run.SetValue(keyName, keyValue);
+                    local.Close();
+                    return true;
+                }
+                catch
+                {
+                    return false;
+                }
             }
         }
 
@@ -89,9 +95,12 @@ namespace EvnoLin.Common
         public static void DeleteKey(string keyName)
         {
             RegistryKey local = Microsoft.Win32.Registry.LocalMachine;
-            RegistryKey run = local.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run",true);
-            try
+            using (RegistryKey run = local.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run",true))
             {
+                if (run == null)
+                {
+                    return;
+                }
                 string[] runs = run.GetValueNames();
                 foreach (string s in runs)
                 {
@@ -100,9 +109,6 @@ namespace EvnoLin.Common
                         run.DeleteValue(s, false);
                     }
                 }
-            }
-            catch
-            {
             }
         }
     }

@@ -41,6 +41,10 @@ namespace EvnoLin.Common
                 {
                     if (Encoding.GetEncoding("gb2312").GetByteCount(chrStr[i].ToString()) == 2)
                     {
+                        if (sLen + 2 > maxlen)
+                        {
+                            break;
+                        }
                         newStr += chrStr[i];
                         sLen += 2;
                     }
@@ -146,13 +150,15 @@ namespace EvnoLin.Common
             }
             ConnectionString = builder.ConnectionString;
 
-            OleDbConnection conn = new OleDbConnection(ConnectionString);
-            string strExcel = " SELECT * FROM [Sheet1$]";
-            conn.Open();
-            OleDbDataAdapter command = new OleDbDataAdapter(strExcel, conn);
-            ds = new DataSet();
-            command.Fill(ds);
-            conn.Close();
+            using (OleDbConnection conn = new OleDbConnection(ConnectionString))
+            {
+                string strExcel = " SELECT * FROM [Sheet1$]";
+                conn.Open();
+                OleDbDataAdapter command = new OleDbDataAdapter(strExcel, conn);
+                ds = new DataSet();
+                command.Fill(ds);
+                conn.Close();
+            }
 
             return ds;
         }
@@ -176,6 +182,10 @@ namespace EvnoLin.Common
             format.Trimming = StringTrimming.None;
 
             g.DrawString(VID, font, br, RectangleF.FromLTRB(0f, 2f, 60f, 20f), format);
+            format.Dispose();
+            br.Dispose();
+            font.Dispose();
+            g.Dispose();
 
             return img;
         }

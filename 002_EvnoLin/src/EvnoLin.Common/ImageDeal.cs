@@ -63,8 +63,10 @@ namespace EvnoLin.Common
             //比较，确定下面用的是图片的宽高还是预设的宽高。
             if (originalImage.Width < toWidth && originalImage.Height < toHeight)
             {
-                originalImage.Save(toFilePath);
-                originalImage.Dispose();
+                using (originalImage)
+                {
+                    originalImage.Save(toFilePath);
+                }
                 return;
             }
 
@@ -162,37 +164,36 @@ namespace EvnoLin.Common
                 }
             }
 
-            Bitmap toBmp = new Bitmap(toWidth, toHeight);
-            Graphics g = Graphics.FromImage(toBmp);
-            g.SmoothingMode = SmoothingMode.HighQuality;
-            g.InterpolationMode = InterpolationMode.HighQualityBicubic;
-            g.Clear(Color.White);
-            g.DrawImage(originalImage, new Rectangle(x, y, ow, oh), 0, 0, originalImage.Width, originalImage.Height, GraphicsUnit.Pixel);
-
-            //以下代码为保存图片时，设置压缩质量
-            long[] aqualitys = new long[1];
-            aqualitys[0] = 100L;
-            EncoderParameters encoderParams = new EncoderParameters();
-            EncoderParameter quality = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, aqualitys);
-            encoderParams.Param[0] = quality;
-            ImageCodecInfo[] arrayIci = ImageCodecInfo.GetImageEncoders();
-            ImageCodecInfo jpegCodecInfo = null;
-            for (int i = 0; i < arrayIci.Length; i++)
+            using (originalImage)
+            using (Bitmap toBmp = new Bitmap(toWidth, toHeight))
+            using (Graphics g = Graphics.FromImage(toBmp))
             {
-                if (arrayIci[i].FormatDescription.Equals("JPEG"))
+                g.SmoothingMode = SmoothingMode.HighQuality;
+                g.InterpolationMode = InterpolationMode.HighQualityBicubic;
+                g.Clear(Color.White);
+                g.DrawImage(originalImage, new Rectangle(x, y, ow, oh), 0, 0, originalImage.Width, originalImage.Height, GraphicsUnit.Pixel);
+
+                //以下代码为保存图片时，设置压缩质量
+                long[] aqualitys = new long[1];
+                aqualitys[0] = 100L;
+                EncoderParameters encoderParams = new EncoderParameters();
+                EncoderParameter quality = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, aqualitys);
+                encoderParams.Param[0] = quality;
+                ImageCodecInfo[] arrayIci = ImageCodecInfo.GetImageEncoders();
+                ImageCodecInfo jpegCodecInfo = null;
+                for (int i = 0; i < arrayIci.Length; i++)
                 {
-                    jpegCodecInfo = arrayIci[i];
-                    break;
+                    if (arrayIci[i].FormatDescription.Equals("JPEG"))
+                    {
+                        jpegCodecInfo = arrayIci[i];
+                        break;
+                    }
+                }
+                if (jpegCodecInfo != null)
+                {
+                    toBmp.Save(toFilePath, jpegCodecInfo, encoderParams);
                 }
             }
-            if (jpegCodecInfo != null)
-            {
-                toBmp.Save(toFilePath, jpegCodecInfo, encoderParams);
-            }
-
-            toBmp.Dispose();
-            originalImage.Dispose();
-            g.Dispose();
         }
     }
 }

@@ -41,13 +41,16 @@ namespace EvnoLin.Common
                     dir.Create();
                 }
 
-                System.IO.StreamWriter streamWriter = System.IO.File.Exists(strPath) ? System.IO.File.AppendText(strPath) : System.IO.File.CreateText(strPath);
-                streamWriter.WriteLine(Title + "-----------------------------------------------------[ " + DateTime.Now.ToString() + " ] ");
-                streamWriter.WriteLine(strMsg);
-                streamWriter.WriteLine(" ");
-                streamWriter.WriteLine(" ");
-                streamWriter.Flush();
-                streamWriter.Close();
+                lock (padlock)
+                {
+                    System.IO.StreamWriter streamWriter = System.IO.File.Exists(strPath) ? System.IO.File.AppendText(strPath) : System.IO.File.CreateText(strPath);
+                    streamWriter.WriteLine(Title + "-----------------------------------------------------[ " + DateTime.Now.ToString() + " ] ");
+                    streamWriter.WriteLine(strMsg);
+                    streamWriter.WriteLine(" ");
+                    streamWriter.WriteLine(" ");
+                    streamWriter.Flush();
+                    streamWriter.Close();
+                }
 
             }
             catch
